@@ -6,7 +6,7 @@ namespace GalriRex
 {
     public partial class App : Application
     {
-        public static MobileServiceClient MobileService = new MobileServiceClient("https://mobile-backend.example");
+        public static MobileServiceClient MobileService = new MobileServiceClient(System.Environment.GetEnvironmentVariable("GALRIREX_BACKEND_URL") ?? "https://mobile-backend.example");
         public const string NotificationReceivedKey = "NotificationReceived";
 
         /// <summary>

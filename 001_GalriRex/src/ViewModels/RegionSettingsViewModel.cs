@@ -1,4 +1,5 @@
 using GalriRex.Models;
+using Region = GalriRex.Models.Region;
 using GalriRex.Utils;
 using GalriRex.ViewModels.Base;
 using System;

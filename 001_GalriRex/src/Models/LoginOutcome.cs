@@ -1,0 +1,7 @@
+namespace GalriRex.Models
+{
+    public class LoginOutcome
+    {
+        public ApiResponse Response { get; set; }
+    }
+}
