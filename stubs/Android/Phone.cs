@@ -199,7 +199,17 @@ namespace StandIn
             lock (events) events.Add(text);
         }
 
-        public void ShowDialog(Dialog dialog) => Run(() => { dialogs.Remove(dialog); dialogs.Add(dialog); });
+        public void ShowDialog(Dialog dialog) => Run(() =>
+        {
+            dialogs.Remove(dialog);
+            dialogs.Add(dialog);
+            if (dialog.ContentView is Xamarin.Forms.Platform.Android.IVisualElementRenderer view)
+            {
+                var text = new StringBuilder();
+                Render(view.Element, text, false);
+                Event("dialog shown:" + text.Replace("  - ", " ").Replace(Environment.NewLine, ""));
+            }
+        });
 
         public void HideDialog(Dialog dialog) => Run(() => dialogs.Remove(dialog));
 
@@ -384,7 +394,7 @@ namespace StandIn
                 foreach (var dialog in dialogs)
                 {
                     if (dialog is AlertDialog alert)
-                        text.AppendLine($"---- alert: {alert.Title}\n  {alert.Message}\n  [{alert.PositiveText ?? "OK"}] (type ok)");
+                        text.AppendLine($"---- alert{(string.IsNullOrEmpty(alert.Title) ? "" : ": " + alert.Title)}\n  {alert.Message}\n  [{alert.PositiveText ?? "OK"}] (type ok)");
                     else if (dialog.ContentView is Xamarin.Forms.Platform.Android.IVisualElementRenderer view)
                     {
                         text.AppendLine("---- dialog");
