@@ -211,8 +211,9 @@ namespace Android.Media
 
         public void Start()
         {
-            Phone.Current.Event($"playing {Path.GetFileName(path)}");
-            timer = new System.Threading.Timer(_ => Phone.Current.Post(() =>
+            var phone = Phone.Current;
+            phone.Event($"playing {Path.GetFileName(path)}");
+            timer = new System.Threading.Timer(_ => phone.Post(() =>
             {
                 if (timer == null) return;
                 Stop();

@@ -155,8 +155,9 @@ namespace Xamarin.Forms.Platform.Android
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
+            var phone = Phone.Current;
             Timer timer = null;
-            timer = new Timer(_ => Phone.Current.Post(() =>
+            timer = new Timer(_ => phone.Post(() =>
             {
                 if (!callback()) timer.Dispose();
             }), null, interval, interval);

@@ -129,8 +129,10 @@ namespace StandIn
 
         public void Post(Action action, bool background = false)
         {
+            if (queue.IsAddingCompleted) return;
             if (!background) Interlocked.Increment(ref foregroundWork);
-            queue.Add((action, background));
+            try { queue.Add((action, background)); }
+            catch (InvalidOperationException) { }
         }
 
         /// <summary>Runs the action at once on the main thread, else posts it.</summary>
@@ -302,6 +304,17 @@ namespace StandIn
                 ask = null;
                 pending.Value.answer.SetResult(line);
             }
+            else if (line.StartsWith("push "))
+            {
+                // The push service hands the message to the app's messaging service off the main thread.
+                var service = AppAssembly.GetTypes().First(t => t.IsSubclassOf(typeof(Firebase.Messaging.FirebaseMessagingService)));
+                Task.Run(() => ((Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(service))
+                    .OnMessageReceived(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string> { ["body"] = line.Substring(5).Trim() }))).Wait();
+            }
+            else if (line.StartsWith("wait "))
+            {
+                Thread.Sleep(TimeSpan.FromSeconds(double.Parse(line.Substring(5), System.Globalization.CultureInfo.InvariantCulture)));
+            }
             else
             {
                 Invoke(() => Command(line.Trim()));
@@ -342,13 +355,6 @@ namespace StandIn
                 case "ok":
                     dialogs.OfType<AlertDialog>().LastOrDefault()?.ClickPositive();
                     break;
-                case "push":
-                    var body = line.Substring(4).Trim();
-                    var serviceType = AppAssembly.GetTypes().First(t => t.IsSubclassOf(typeof(Firebase.Messaging.FirebaseMessagingService)));
-                    Task.Run(() => ((Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(serviceType))
-                        .OnMessageReceived(new Firebase.Messaging.RemoteMessage(new Dictionary<string, string> { ["body"] = body })));
-                    Thread.Sleep(100);
-                    break;
                 case "notifications":
                     lock (NotificationManager.Posted)
                         Event(string.Concat(NotificationManager.Posted.Select((p, i) => $"\n  {i + 1}. [{p.ChannelId}] {p.Title}: {p.Text}")));
@@ -365,13 +371,8 @@ namespace StandIn
                 case "channels":
                     Event(string.Concat(NotificationManager.Channels.Values.Select(c => "\n  " + c)));
                     break;
-                case "wait":
-                    var until = DateTime.UtcNow.AddSeconds(double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
-                    Task.Run(async () => { while (DateTime.UtcNow < until) { await Task.Delay(50); Post(() => { }); } });
-                    Thread.Sleep(100);
-                    break;
                 default:
-                    Event("unknown command or number: " + line);
+                    Event("nothing to do for: " + line);
                     break;
             }
         }

@@ -12,6 +12,7 @@ namespace Plugin.AudioRecorder
     {
         const int SampleRate = 8000;
         DateTime started;
+        Phone phone;
         TaskCompletionSource<string> recording;
         Timer timeout;
 
@@ -20,16 +21,17 @@ namespace Plugin.AudioRecorder
         public TimeSpan TotalAudioTimeout { get; set; }
         public bool IsRecording => recording != null;
 
-        string FilePath => Path.Combine(Phone.Current.DataDir, "cache", "ARS_recording.wav");
+        string FilePath => Path.Combine(phone.DataDir, "cache", "ARS_recording.wav");
 
         public Task<Task<string>> StartRecording()
         {
             started = DateTime.UtcNow;
+            phone = Phone.Current;
             recording = new TaskCompletionSource<string>();
             var recordTask = recording.Task;
             if (StopRecordingAfterTimeout)
                 timeout = new Timer(_ => StopRecording(), null, TotalAudioTimeout, Timeout.InfiniteTimeSpan);
-            Phone.Current.Event("microphone recording");
+            phone.Event("microphone recording");
             return Task.FromResult(recordTask);
         }
 
@@ -42,7 +44,7 @@ namespace Plugin.AudioRecorder
                 StopRecordingAfterTimeout ? TotalAudioTimeout.TotalSeconds : double.MaxValue);
             Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             WriteSilence(FilePath, (int)(seconds * SampleRate));
-            Phone.Current.Event($"microphone stopped after {seconds:0.0} s");
+            phone.Event($"microphone stopped after {seconds:0.0} s");
             done.SetResult(continueProcessing ? FilePath : null);
             return Task.CompletedTask;
         }
