@@ -63,12 +63,12 @@ namespace GalriRex.Tests
         public string Launch(Dictionary<string, string> extras = null) => Screen = Phone.Launch(extras);
 
         /// <summary>Sends a command; with a text, the command's number is that of the first screen line holding it.</summary>
-        public string Do(string command, string text = null, string rest = null)
+        public string Do(string command, string text = null, string rest = null, int nth = 0)
         {
             if (text != null)
             {
                 var screen = Phone.Screen();
-                var line = screen.Split('\n').FirstOrDefault(l => l.Contains(text) && Regex.IsMatch(l, @"^\s*\d+ "));
+                var line = screen.Split('\n').Where(l => l.Contains(text) && Regex.IsMatch(l, @"^\s*\d+ ")).ElementAtOrDefault(nth);
                 Assert.True(line != null, $"no \"{text}\" on the screen:\n{screen}");
                 command += " " + line.Trim().Split(' ')[0] + (rest == null ? "" : " " + rest);
             }
