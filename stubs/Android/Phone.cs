@@ -23,13 +23,14 @@ namespace StandIn
         public static Phone Current { get; private set; }
 
         static int httpInFlight;
+        static DateTime lastHttpStop;
         static readonly IDisposable httpWatch = DiagnosticListener.AllListeners.Subscribe(new Watch(listener =>
         {
             if (listener.Name == "HttpHandlerDiagnosticListener")
                 listener.Subscribe(new Watch(pair =>
                 {
                     if (pair.Key.EndsWith(".Start")) Interlocked.Increment(ref httpInFlight);
-                    if (pair.Key.EndsWith(".Stop")) Interlocked.Decrement(ref httpInFlight);
+                    if (pair.Key.EndsWith(".Stop")) { lastHttpStop = DateTime.UtcNow; Interlocked.Decrement(ref httpInFlight); }
                 }), name => name.StartsWith("System.Net.Http.HttpRequestOut"));
         }));
 
@@ -190,7 +191,8 @@ namespace StandIn
                 Thread.Sleep(25);
                 if (foregroundWork > 0) continue;
                 if (ask != null) return;
-                if (httpInFlight <= 0 && (DateTime.UtcNow - lastWork).TotalMilliseconds > 300) return;
+                var last = lastWork > lastHttpStop ? lastWork : lastHttpStop;
+                if (httpInFlight <= 0 && (DateTime.UtcNow - last).TotalMilliseconds > 300) return;
             }
         }
 
@@ -503,7 +505,7 @@ namespace StandIn
 
         public void Dispose()
         {
-            Invoke(() => Show(new List<Page>()));
+            Invoke(() => { Show(new List<Page>()); formsApp = null; });
             queue.CompleteAdding();
             thread.Join();
             if (Current == this) Current = null;
