@@ -27,7 +27,7 @@ namespace GalriRex.Views
             {
                 StopRecordingOnSilence = false, 
                 StopRecordingAfterTimeout = true,
-                TotalAudioTimeout = TimeSpan.FromSeconds(25000) 
+                TotalAudioTimeout = TimeSpan.FromSeconds(25) 
             };
         }
 
@@ -230,9 +230,8 @@ namespace GalriRex.Views
                     
                     // start the progress bar
                     MainThread.BeginInvokeOnMainThread(() => {
-                        // The bar is sized to 25000 ms while the recorder timeout above is
-                        // TimeSpan.FromSeconds(25000), so the bar fills in 25 seconds whether or
-                        // not recording has stopped by then.
+                        // The bar is sized to 25000 ms, the 25 seconds of the recorder's timeout
+                        // above.
                         this.RunProgressActivity(25000);
                         buttonRecord.Text = "Stop";
                         buttonRecord.IsEnabled = true; 
