@@ -87,7 +87,6 @@ namespace Android.Content
     public class Context : Java.Lang.Object
     {
         public const string NotificationService = "notification";
-        public const string AudioService = "audio";
 
         public virtual string PackageName => Phone.Current.PackageName;
 
@@ -275,7 +274,6 @@ namespace Android.App
     {
         public string Icon { get; set; }
         public string Theme { get; set; }
-        public string Label { get; set; }
         public bool MainLauncher { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
@@ -299,8 +297,6 @@ namespace Android.App
     public class Activity : ContextWrapper
     {
         public Intent Intent { get; set; }
-        public bool IsFinishing { get; private set; }
-
         protected virtual void OnCreate(Android.OS.Bundle savedInstanceState) { }
         internal void Create() => OnCreate(null);
 
@@ -312,7 +308,7 @@ namespace Android.App
 
         public void RunOnUiThread(Action action) => Phone.Current.Run(action);
 
-        public void Finish() { IsFinishing = true; }
+        public void Finish() { }
     }
 
     public enum NotificationImportance { None = 0, Min = 1, Low = 2, Default = 3, High = 4, Max = 5 }

@@ -22,8 +22,6 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(Context activity, Bundle bundle)
         {
             Device.PlatformServices = new Platform.Android.PlatformServices();
@@ -32,7 +30,6 @@ namespace Xamarin.Forms
             Device.SetFlags(new string[0]);
             // Registers the [assembly: ExportEffect] effects and the [assembly: Dependency] services.
             Registrar.RegisterAll(new[] { typeof(HandlerAttribute) });
-            IsInitialized = true;
         }
     }
 }

@@ -43,8 +43,6 @@ namespace Xamarin.Essentials
 
     public static class MainThread
     {
-        public static bool IsMainThread => Phone.Current.IsMainThread;
-
         public static void BeginInvokeOnMainThread(Action action) => Phone.Current.Run(action);
     }
 
