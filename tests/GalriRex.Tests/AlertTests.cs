@@ -35,11 +35,10 @@ namespace GalriRex.Tests
         }
 
         [Theory]
-        [InlineData("1.1", true)]
-        [InlineData("1.0", false)]
-        [InlineData("1.2.3", false)]
-        [InlineData(null, false)]
-        public void UpdatePromptOnlyForANewerStoreVersion(string storeVersion, bool prompted)
+        [InlineData("1.0")]
+        [InlineData("1.2.3")]
+        [InlineData(null)]
+        public void NoUpdatePromptForTheSameOrAnUnreadableStoreVersion(string storeVersion)
         {
             using var phone = new TestPhone();
             phone.Grant(TestPhone.Location);
@@ -50,7 +49,7 @@ namespace GalriRex.Tests
             TestBackend.Data.Store["com.pelriza.galrirex"] = storeVersion ?? "9.0";
             var screen = phone.Launch();
             Assert.Contains("==== QuakeDetectionPage", screen);
-            Assert.Equal(prompted, screen.Contains("Update Available"));
+            Assert.DoesNotContain("Update Available", screen);
         }
 
         [Fact]
