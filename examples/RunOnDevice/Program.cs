@@ -18,6 +18,6 @@ for (int i = 0; i < args.Length; i++)
 
 var phone = new Phone(dataDir, playServices);
 phone.Install(typeof(GalriRex.Droid.MainActivity).Assembly);
-phone.Launch(extras);
+Console.Write(phone.Launch(extras));
 phone.RunConsole(Console.In, Console.Out);
 phone.Dispose();

@@ -394,6 +394,11 @@ namespace StandIn
                 if (tabbed != null)
                     text.AppendLine("tabs: " + string.Join("  ", tabbed.Children.Select((c, i) => $"[{i + 1}] {c.Title}{(c == tabbed.CurrentPage ? "*" : "")}")));
                 if (page != null) Render(page, text, true);
+                lock (events)
+                {
+                    foreach (var e in events) text.AppendLine(">> " + e);
+                    events.Clear();
+                }
                 foreach (var dialog in dialogs)
                 {
                     if (dialog is AlertDialog alert)
@@ -406,11 +411,6 @@ namespace StandIn
                 }
             });
             if (ask != null) text.AppendLine("???? " + ask.Value.question);
-            lock (events)
-            {
-                foreach (var e in events) text.AppendLine(">> " + e);
-                events.Clear();
-            }
             return text.ToString();
         }
 
@@ -497,7 +497,6 @@ namespace StandIn
 
         public void RunConsole(TextReader input, TextWriter output)
         {
-            output.Write(Screen());
             string line;
             while ((line = input.ReadLine()) != null && (ask != null || line.Trim() != "quit"))
                 output.Write(Send(line));
