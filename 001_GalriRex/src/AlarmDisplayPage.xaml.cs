@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -99,14 +100,14 @@ namespace GalriRex
                 string[] stringSeparators = { "," };
                 // Only reached when the body is not a drill. If messageBody was null,
                 // incomingMessage is still null and this Split throws. A body with no comma gives
-                // a single element, so parsedMessages[1] throws IndexOutOfRangeException.
+                // a single element, and its intensity is unknown.
                 string[] parsedMessages = incomingMessage.Split(stringSeparators, StringSplitOptions.None);
 
                 // Set region
                 region = parsedMessages[0];
 
-                // Convert intensity from string to double
-                if (Double.TryParse(parsedMessages[1], out double magnitude))
+                // Convert intensity from string to double; the alert always writes a dot decimal.
+                if (parsedMessages.Length > 1 && Double.TryParse(parsedMessages[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double magnitude))
                 {
                     //  Able to convert to double
                     intensity = magnitude;

@@ -195,17 +195,17 @@ namespace GalriRex
         }
 
         /// <summary>
-        /// Versions are compared as doubles. Store "1.5" against installed "1.4" gives false.
-        /// "1.2.3" does not parse, so the method returns true and no prompt is shown.
+        /// Versions are compared part by part. Store "1.10" against installed "1.9" gives false.
+        /// A version that does not parse, such as "1", returns true and no prompt is shown.
         /// </summary>
         bool CompareVersions(string storeVersionAsString, string currentVersionAsString)
         {
             bool hasUpdatedVersion = true;
-            double storeVersion;
-            bool validStoreVersion = Double.TryParse(storeVersionAsString, out storeVersion);
+            Version storeVersion;
+            bool validStoreVersion = Version.TryParse(storeVersionAsString, out storeVersion);
 
-            double installedVersion;
-            bool validInstallVersion = Double.TryParse(currentVersionAsString, out installedVersion);
+            Version installedVersion;
+            bool validInstallVersion = Version.TryParse(currentVersionAsString, out installedVersion);
 
             if(validStoreVersion && validInstallVersion)
             {

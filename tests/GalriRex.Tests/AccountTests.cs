@@ -87,6 +87,14 @@ namespace GalriRex.Tests
                 Assert.DoesNotContain("---- dialog", screen);
                 phone.Do("ok");
                 Assert.Contains("Username and Password cannot be empty,", SignIn(phone, "", ""));
+                phone.Do("ok");
+
+                phone.Do("tap", "Forgot password?");
+                phone.Do("type", "hint: Enter your email address", "leo@example.com", nth: 1);
+                screen = phone.Do("tap", "Button \"Send\"");
+                Assert.Contains("---- alert\n  Connection refused", screen);
+                Assert.DoesNotContain("---- dialog", screen);
+                Assert.Contains("Button \"Send\"", screen);
             }
             finally
             {
@@ -167,7 +175,19 @@ namespace GalriRex.Tests
         {
             using var phone = TestPhone.SignedIn("NewYork");
             phone.Do("tap", "Image settings.png");
+            var backend = App.MobileService;
+            App.MobileService = new MobileServiceClient("http://127.0.0.1:9");
+            try
+            {
+                Assert.Contains("Picker \"Select a region or node\" selected: none []", phone.Do("tab 3"));
+            }
+            finally
+            {
+                App.MobileService = backend;
+            }
+            phone.Do("tab 1");
             var screen = phone.Do("tab 3");
+            Assert.Contains("[0:Los Angeles, 1:New York, 2:San Francisco, 3:Seattle, 4:Vancouver]", screen);
             Assert.Contains("Label \"Current region: New York\"", screen);
             Assert.Contains("Button \"Save Region\" (disabled)", screen);
 

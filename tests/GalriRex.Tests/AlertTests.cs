@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -15,7 +16,7 @@ namespace GalriRex.Tests
                 dataDir = phone.DataDir;
                 phone.Grant(TestPhone.Location);
                 Preferences.Set("registration_key", true);
-                TestBackend.Data.Store["com.pelriza.galrirex"] = "1.1";
+                TestBackend.Data.Store["com.pelriza.galrirex"] = "1.0.1";
                 var screen = phone.Launch();
                 Assert.Contains("---- alert: Disclaimer & Privacy Notice", screen);
                 Assert.DoesNotContain("Checking updates...", screen);
@@ -36,7 +37,8 @@ namespace GalriRex.Tests
 
         [Theory]
         [InlineData("1.0")]
-        [InlineData("1.2.3")]
+        [InlineData("0.9.5")]
+        [InlineData("latest")]
         [InlineData(null)]
         public void NoUpdatePromptForTheSameOrAnUnreadableStoreVersion(string storeVersion)
         {
@@ -95,13 +97,32 @@ namespace GalriRex.Tests
             Assert.Contains("==== QuakeDetectionPage", screen);
         }
 
-        [Fact]
-        public void AlertWithoutAnIntensityNumberShowsUnknown()
+        [Theory]
+        [InlineData("NewYork,strong")]
+        [InlineData("NewYork")]
+        public void AlertWithoutAnIntensityNumberShowsUnknown(string body)
         {
             using var phone = TestPhone.SignedIn("NewYork");
-            var screen = phone.Do("push NewYork,strong");
+            var screen = phone.Do("push " + body);
             Assert.Contains("Label \"unknown\"", screen);
             Assert.Contains("Label \"New York\"", screen);
+        }
+
+        [Fact]
+        public void DottedIntensityIsReadTheSameOnACommaDecimalPhone()
+        {
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using var phone = TestPhone.SignedIn("NewYork");
+                Assert.Contains("Label \"6,1\"", phone.Do("push NewYork,6.1"));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+                CultureInfo.CurrentCulture = culture ?? CultureInfo.InvariantCulture;
+            }
         }
 
         [Fact]
@@ -113,6 +134,14 @@ namespace GalriRex.Tests
             phone.Do("tap", "Button \"Stop Alarm\"");
             Assert.Contains("==== Photo", phone.Do("tab 2"));
             Assert.Contains("==== AlarmDisplayPage", phone.Do("push NewYork,6.1"));
+            phone.Do("tap", "Button \"Stop Alarm\"");
+
+            Preferences.Set("region_key", null);
+            phone.Do("back");
+            phone.Do("tap", "Image settings.png");
+            phone.Do("tab 2");
+            Assert.Contains("==== Photo", phone.Do("push NewYork,6.1"));
+            Assert.Contains("==== AlarmDisplayPage", phone.Do("push TEST"));
         }
 
         [Fact]

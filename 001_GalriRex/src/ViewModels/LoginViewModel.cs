@@ -51,10 +51,20 @@ namespace GalriRex.ViewModels
 
             ForgotPasswordVM vm = new ForgotPasswordVM() { Email = PasswordResetEmail, IsMobileUser = true };
             ShowProgress(isDefault: true);
-            // No try block surrounds this call, so an exception skips HideProgress and leaves the
-            // activity page on screen.
-            await _apiServices.SendResendPasswordRequest(vm);
-            HideProgress();
+            try
+            {
+                await _apiServices.SendResendPasswordRequest(vm);
+            }
+            catch (Exception exc)
+            {
+                Message = exc.Message;
+                UserDialogs.Instance.Alert(Message);
+                return;
+            }
+            finally
+            {
+                HideProgress();
+            }
 
             // Flips visibility rather than setting false, so the email field is hidden only
             // because this runs after it was shown.

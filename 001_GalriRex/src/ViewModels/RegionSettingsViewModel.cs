@@ -66,6 +66,7 @@ namespace GalriRex.ViewModels
                 // order.
                 regionNamesList.Sort();
                 Regions = new ObservableCollection<string>(regionNamesList);
+                OnPropertyChanged("Regions");
             }            
         }
 

@@ -95,10 +95,9 @@ namespace GalriRex.Views
         {
             if (!string.IsNullOrEmpty(incomingNotificationBody))
             {
-                // If region_key was never stored, activeUserRegion stays null and Contains throws
-                // ArgumentNullException; only a non-empty body reaches this check, and any body
-                // containing "TEST" opens the alarm regardless of region.
-                if (incomingNotificationBody.Contains(activeUserRegion) || incomingNotificationBody.Contains("TEST"))
+                // If region_key was never stored, activeUserRegion stays null and only a body
+                // containing "TEST" opens the alarm.
+                if ((activeUserRegion != null && incomingNotificationBody.Contains(activeUserRegion)) || incomingNotificationBody.Contains("TEST"))
                 {
                     // The message may arrive off the UI thread, and modal navigation has to run on
                     // the main thread.
@@ -217,6 +216,7 @@ namespace GalriRex.Views
             } catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                UserDialogs.Instance.Alert(ex.Message, "Cannot use camera", "Ok.");
             }
 
             MainThread.BeginInvokeOnMainThread(() =>
@@ -255,6 +255,12 @@ namespace GalriRex.Views
                     if (copiedToSharedGroup) // copied To Shared notification group folder successfully
                     {
                         DependencyService.Get<IGroupUserPrefs>().SetBoolValueForKey("isCustomPhotoSet", true);
+                    }
+
+                    if (!copiedToSharedGroup && !copiedToExternalStorage)
+                    {
+                        UserDialogs.Instance.Alert("The photo could not be copied.", "Saving Failed.", "Ok");
+                        return;
                     }
 
                     if (copiedToExternalStorage)
