@@ -115,7 +115,7 @@ namespace GalriRex.Droid
 
                 secondaryChannel.EnableLights(true);
                 secondaryChannel.LightColor = (int)Android.Graphics.Color.Red;
-                secondaryChannel.SetSound(defaultSoundUri, attributes);
+                secondaryChannel.SetSound(secondarySoundUri, attributes);
                 secondaryChannel.EnableVibration(true);
                 secondaryChannel.SetVibrationPattern(secondaryPattern);
                 secondaryChannel.SetBypassDnd(false);

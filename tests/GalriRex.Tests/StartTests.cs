@@ -18,7 +18,7 @@ namespace GalriRex.Tests
 
             var channels = phone.Do("channels");
             Assert.Contains("com.pelriza.galrirex.urgent \"Earthquake alerts\" (Urgent earthquake early warnings for your region) importance High, sound android.resource://com.pelriza.galrirex/2131034113", channels);
-            Assert.Contains("com.pelriza.galrirex.info \"Drills and tests\" (Test events and ShakeOut drills) importance Default, sound content://settings/system/notification_sound, vibration [100,200,300,400,500,400,300,200,400]", channels);
+            Assert.Contains("com.pelriza.galrirex.info \"Drills and tests\" (Test events and ShakeOut drills) importance Default, sound android.resource://com.pelriza.galrirex/2131034112, vibration [100,200,300,400,500,400,300,200,400]", channels);
             Assert.Contains("bypass do-not-disturb False", channels);
             Assert.Contains("com.pelriza.galrirex.default \"General\" (Other notifications from the app) importance High", channels);
         }
