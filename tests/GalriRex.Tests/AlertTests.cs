@@ -111,7 +111,7 @@ namespace GalriRex.Tests
         [Fact]
         public void DottedIntensityIsReadTheSameOnACommaDecimalPhone()
         {
-            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            var culture = CultureInfo.CurrentCulture;
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             try
             {
@@ -120,8 +120,8 @@ namespace GalriRex.Tests
             }
             finally
             {
-                CultureInfo.DefaultThreadCurrentCulture = culture;
-                CultureInfo.CurrentCulture = culture ?? CultureInfo.InvariantCulture;
+                CultureInfo.DefaultThreadCurrentCulture = null;
+                CultureInfo.CurrentCulture = culture;
             }
         }
 
