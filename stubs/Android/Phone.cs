@@ -182,17 +182,23 @@ namespace StandIn
             }
         }
 
-        /// <summary>Waits until the app has settled: no work queued, no request under way, a quiet moment.</summary>
+        /// <summary>
+        /// Waits until the app has settled: no work queued, no request under way, a quiet moment, and the
+        /// thread pool has reached a marker queued after the work the app handed to it.
+        /// </summary>
         public void WaitSettled(int timeoutMs = 30000)
         {
             var start = DateTime.UtcNow;
+            Task poolMarker = null;
             while ((DateTime.UtcNow - start).TotalMilliseconds < timeoutMs)
             {
                 Thread.Sleep(25);
                 if (foregroundWork > 0) continue;
                 if (ask != null) return;
                 var last = lastWork > lastHttpStop ? lastWork : lastHttpStop;
-                if (httpInFlight <= 0 && (DateTime.UtcNow - last).TotalMilliseconds > 300) return;
+                if (httpInFlight > 0 || (DateTime.UtcNow - last).TotalMilliseconds <= 300) continue;
+                if (poolMarker?.IsCompleted == true) return;
+                poolMarker = poolMarker ?? Task.Run(() => { });
             }
         }
 
