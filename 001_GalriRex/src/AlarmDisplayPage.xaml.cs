@@ -234,11 +234,11 @@ namespace GalriRex
         private Stream GetStreamFromFile(string mediaFilename)
         {
 
-            var assembly2 = typeof(App).GetTypeInfo().Assembly;
+            var assembly = typeof(App).GetTypeInfo().Assembly;
 
             // The resource name is the default namespace, folder path and file name joined by
             // dots. Moving or renaming alarm.mp3 makes this return null.
-            var audioStream = assembly2.GetManifestResourceStream("GalriRex.Assets.Sounds." + mediaFilename);
+            var audioStream = assembly.GetManifestResourceStream("GalriRex.Assets.Sounds." + mediaFilename);
 
 
             return audioStream;
@@ -306,7 +306,7 @@ namespace GalriRex
             
                 // An empty region, such as from a body starting with a comma, falls through to
                 // "unknown".
-                labelLocation.Text = StringModifiers.SeparateDoubleWordRegion(region);;
+                labelLocation.Text = StringModifiers.SeparateDoubleWordRegion(region);
             }
             else
             {
