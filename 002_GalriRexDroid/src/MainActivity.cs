@@ -68,9 +68,8 @@ namespace GalriRex.Droid
 
             LoadApplication(new App(dbPath, messageBody));
 
-            var activity = this;
             GooglePlayServiceAvailability googleplay = new GooglePlayServiceAvailability();
-            googleplay.isPlayServiceAvailable(activity);
+            googleplay.isPlayServiceAvailable(this);
         }
 
 

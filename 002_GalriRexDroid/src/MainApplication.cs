@@ -35,7 +35,7 @@ namespace GalriRex.Droid
             base.OnCreate();
             // Notification channels exist only from API 26. Older versions take sound and
             // vibration from each notification.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 createNotificationChannel();
 
