@@ -1,6 +1,9 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
 namespace GalriRex.Styles {
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class DarkTheme : global::Xamarin.Forms.ResourceDictionary {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class DarkTheme : ResourceDictionary {
         
         public DarkTheme() {
             // Loads the keyed colours and styles; without it the dictionary stays empty.

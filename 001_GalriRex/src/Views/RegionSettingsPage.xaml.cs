@@ -1,10 +1,11 @@
 namespace GalriRex.Views {
     using System;
     using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
     
     
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class RegionSettingsPage : global::Xamarin.Forms.ContentPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class RegionSettingsPage : ContentPage {
 
         private GalriRex.ViewModels.RegionSettingsViewModel regionVM;
         public RegionSettingsPage() {
